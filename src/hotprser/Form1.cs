@@ -295,7 +295,7 @@ namespace HotPrser
 				DataView originalData=new DataView(dataTable);
 
 				originalData.Sort=dataView.Sort;
-				originalData.RowFilter=String.Format("col1={0} or (col1={1} and col5=3)", c1, c2);
+				originalData.RowFilter=String.Format("col1={0} or (col1={1} and col5=3)", c1, c3);
 				for(int j=0;j<originalData.Count-3;j++)
 				{
 					double[] E=new double[]{Convert.ToDouble(originalData[j][3].ToString().Replace(".",",")), //convert to double
