@@ -206,7 +206,7 @@ namespace HotPrser
 					{
 						first=true;
 						dataTable= new DataTable();
-						dataTable.Columns.Add("col0".ToString(),typeof(double));  //for a,b,c file it's a,b or c
+						dataTable.Columns.Add("col0",typeof(double));  //for a,b,c file it's a,b or c
 						for(int i=1;i<=Values.Length;i++)
 							dataTable.Columns.Add("col"+i.ToString(),typeof(double)); //for other columns
 					}
